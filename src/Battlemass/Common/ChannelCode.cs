@@ -1,0 +1,12 @@
+namespace Battlemass.Common
+{
+    public enum ChannelCode : byte
+    {
+        System = 0,
+        /// <summary>
+        /// Shares value 0 with System, so the two cannot be told apart when compared or received.
+        /// </summary>
+        Game = 0,
+        Chat = 1
+    }
+}
