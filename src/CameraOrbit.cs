@@ -60,8 +60,9 @@ public class CameraOrbit : MonoBehaviour {
 	private void Start () {
 		handledTheMouseInput_ = false;
 		Vector3 angles = transform.eulerAngles;
-		targetX = x = angles.x;
-		targetY = y = Util.ClampAngle (angles.y, yMinLimit, yMaxLimit);
+		// Euler(y, x, 0) below takes the pitch from y and the yaw from x.
+		targetX = x = angles.y;
+		targetY = y = Util.ClampAngle (angles.x, yMinLimit, yMaxLimit);
 		targetDistance = distance;
 		if(rigidbody)
 			rigidbody.freezeRotation = true;

@@ -41,7 +41,7 @@ public class ChatGui : MonoBehaviour {
 	/// </summary>
 	public class ChatChannelInfo {
 		public string name;
-		public PLYTabButton tab;
+		public SDUIListTabButton tab;
         public Transform container;
         public UIScrollList messages;
         public UIScrollList playerList;
@@ -705,7 +705,7 @@ public class ChatGui : MonoBehaviour {
 		GameObject go_channeltab = (GameObject)Instantiate(ChannelTabFab);
 		go_channeltab.name = "channeltab_" + name;
 		go_channeltab.transform.parent = channelTabList.transform;
-		PLYTabButton channeltab = go_channeltab.GetComponent<PLYTabButton>();
+		SDUIListTabButton channeltab = go_channeltab.GetComponent<SDUIListTabButton>();
 		
 		// The tab reports name to GUI_ChatTab, which looks it up lowercased.
 		channeltab.SetupTab(name, GUI_ChatTab);

@@ -844,25 +844,20 @@ public class GameController : MonoBehaviour
 				SetPhase (Battlemass.Common.Phase.Combat);
 		
 				// Sync data is "blue;red", where each side is a ',' list of "ident:tile" entries.
-				// A missing ';' makes splitted[1] throw. An empty side is treated as lost sync.
+				// A missing ';' makes splitted[1] throw. An empty side (a player with only a main
+				// base, which the list leaves out) is an empty list.
 				if (res.ContainsKey ((byte)ParameterCode.MatchSyncData)) {
 						char[] delim = new char[]{';'}; 
 						string allUnits = (string)res [(byte)ParameterCode.MatchSyncData];
 						string[] splitted = allUnits.Split (delim);
 						delim [0] = ',';
 				
-						string[] splitBlue = null;
-						string[] splitRed = null;
+						string[] splitBlue = new string[0];
+						string[] splitRed = new string[0];
 						if (!string.IsNullOrEmpty (splitted [0]))
 								splitBlue = splitted [0].Split (delim);
 						if (!string.IsNullOrEmpty (splitted [1]))
 								splitRed = splitted [1].Split (delim);
-				
-						if (splitBlue == null || splitRed == null) {
-								lobby.ShowMessage (_NetHandle_GameEndTurn, "exit", "The game lost sync with the server. Please reload the match.");      
-								state = State.dontrun;
-								return;
-						}
 				
 						if (!CheckSync (0, splitBlue)) {
 								lobby.ShowMessage (_NetHandle_GameEndTurn, "exit", "The game lost sync with the server. Please reload the match.");      
@@ -943,11 +938,9 @@ public class GameController : MonoBehaviour
 				// opponent's side.
 				string gameOwer = res.ContainsKey ((byte)ParameterCode.MatchGameOwer) ? (string)res [(byte)ParameterCode.MatchGameOwer] : null;
 			
-				// Set before the id check, so a removal notice for any match flags this one as
-				// deleted.
-				this.match_was_deleted = true;
-			
+				// Only a removal notice for this match flags it as deleted.
 				if (Game.Instance.matchId.Equals (matchId)) {
+						this.match_was_deleted = true;
 						if (string.IsNullOrEmpty (gameOwer)) {
 								lobby.ShowMessage (_NotifyMatchRemoved, "exit", "The match was deleted or declined.");
 						} else {
@@ -976,10 +969,10 @@ public class GameController : MonoBehaviour
 
 		private void _RequestDraw (bool yes)
 		{
-				// Accepting sends the draw, drops the match from the list and leaves without a
+				// Accepting confirms the draw, drops the match from the list and leaves without a
 				// separate leave-room message.
 				if (yes) {
-						lobby.net.Send (OperationCode.RequestDraw, ChannelCode.Match, new Dictionary<byte, object> () {{(byte)ParameterCode.MatchIdent, Game.Instance.matchId}});
+						lobby.net.Send (OperationCode.ConfirmDraw, ChannelCode.Match, new Dictionary<byte, object> () {{(byte)ParameterCode.MatchIdent, Game.Instance.matchId}});
 						this.match_was_deleted = true;
 						lobby.RemoveMatchFromList (Game.Instance.matchId);
 						StartExit (false);
@@ -1044,7 +1037,7 @@ public class GameController : MonoBehaviour
 				if (unit.type == Game.UnitType.Flyer) {
 						if (node.airUnit == null && node.tileType != NavNode.TileType.wall) {
 								if (node.landUnit != null) {
-										if (node.landUnit.type == Game.UnitType.Ground) {
+										if (node.landUnit.type == Game.UnitType.Mech) {
 												return true;
 										}
 								} else {
@@ -1054,7 +1047,7 @@ public class GameController : MonoBehaviour
 				} else {
 						if (node.landUnit == null) {
 								if (node.tileType == NavNode.TileType.normal || node.tileType == NavNode.TileType.no_harvest) {
-										if (unit.type == Game.UnitType.Ground) {
+										if (unit.type == Game.UnitType.Mech) {
 												return true;
 										} else if (node.airUnit == null) {
 												return true;

@@ -230,7 +230,7 @@ public class HUD : MonoBehaviour
         unitInfo[0].BringIn(0);
         // The "spent" overlays appear only during the move phase for units the viewer controls;
         // otherwise both are dismissed.
-        if (lobby.game.phase == Game.GamePhase.Move && (unit.owner.isBlue || (Game.Instance.gameType == Game.GameType.HotSeat && unit.owner == lobby.game.activePlayer)))
+        if (lobby.game.phase == Phase.Combat && (unit.owner.isBlue || (Game.Instance.gameType == Game.GameType.HotSeat && unit.owner == lobby.game.activePlayer)))
         {
             // MOVES LEFT
             if (unit.currMoves < 1 || unit.moves == 0)
@@ -687,7 +687,7 @@ public class HUD : MonoBehaviour
         {
             // GAME END - DRAW
             lobby.net.Send(OperationCode.EndGameDraw, ChannelCode.Default, new Dictionary<byte, object>
-                  { { (byte)UsersField.matchId, Game.Instance.matchId } });
+                  { { ParameterCode.MatchId, Game.Instance.matchId } });
 
 
             lobby.game.StartExit(false);
@@ -707,7 +707,7 @@ public class HUD : MonoBehaviour
         {
             // GAME END - LOSS
             lobby.net.Send(OperationCode.EndGameLoss, ChannelCode.Default, new Dictionary<byte, object>
-                  { { (byte)UsersField.matchId, Game.Instance.matchId } });
+                  { { ParameterCode.MatchId, Game.Instance.matchId } });
 
 
             // The match is flagged deleted and dropped from the list before exiting, so the lobby

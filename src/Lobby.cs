@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Battlemass.Common;
-using Battlemass.Common.MathExt;
 using System.Text.RegularExpressions;
 
 public class Lobby : MonoBehaviour {
@@ -1366,7 +1365,7 @@ public class Lobby : MonoBehaviour {
 		Game.Instance.allowSpecialTiles = newGameOptions[0].StateNum == 0;
 
 		if (newGameRadio[0].Value) {
-			Game.Instance.gameType = Game.GameType.VS_AI;
+			Game.Instance.gameType = Game.GameType.SinglePlayer;
 			ShowWaitMessage("Loading ...");
 			UIManager.instance.blockInput = true;
 			timer = 0.2f;

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class SDUIListTabButton : UIPanelTab, IUIObject, IUIListObject, IEZDragDrop
 {
-    public delegate void OnClickCall(int id);
+    public delegate void OnClickCall(string id);
     public Vector2 margins;
 
     private UIScrollList list;
@@ -17,9 +17,9 @@ public class SDUIListTabButton : UIPanelTab, IUIObject, IUIListObject, IEZDragDr
     private PackedSprite status_icon;
 
     private OnClickCall OnTabClickCall;
-    private int ident;
+    private string ident;
 
-    public void SetupTab(int ident, OnClickCall callback)
+    public void SetupTab(string ident, OnClickCall callback)
     {
         this.ident = ident;
         this.OnTabClickCall = callback;

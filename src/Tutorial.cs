@@ -94,7 +94,7 @@ public class Tutorial : MonoBehaviour
 		break;
 		
 		case 12: ShowMessage("An Engineer can build a Harvester in an open tile around it.");
-		SelectUnit(Game.UnitKind.ENGINEER);
+		SelectUnit(Game.UnitKind.Engineer);
 		ShowArrow(buildNodes[1].transform.position + posLow);
 		break;
 		
@@ -107,7 +107,7 @@ public class Tutorial : MonoBehaviour
 		case 14: ShowMessage("You have 1 Edon left, let's build one more unit, the Ant.");
 		// Building the Harvester consumes the Engineer, so the Harvester is then selected by kind.
 		game.OnConfirmBuildHarvester(true); hud.CloseLastBuildPanel();
-		SelectUnit(Game.UnitKind.HARVESTER);
+		SelectUnit(Game.UnitKind.Building_Harvest);
 		ShowGuiArrow(hud.edonInfo.transform);
 		ShowArrow(buildNodes[2].transform.position + posLow);
 		break;
@@ -243,7 +243,7 @@ public class Tutorial : MonoBehaviour
 		break;
 		
 		case 39: ShowMessage("Notice how this Harvester has a certain range it can harvest at. Let's Harvest that special tile.");
-		SelectUnit(Game.UnitKind.HARVESTER);
+		SelectUnit(Game.UnitKind.Building_Harvest);
 		break;
 		
 		case 40: ShowMessage("waiting ...");

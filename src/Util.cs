@@ -383,6 +383,11 @@ public static class Util
 		return output;
 	}
 
+    public static int ParseInt(string s)
+    {
+        return ParseInt(s, 0);
+    }
+
     public static int ParseInt(string s, int default_val)
     {
         int output = default_val;

@@ -42,10 +42,9 @@ public class NavNode : MonoBehaviour
 	public int InfluenceAddedThisRound { get; set; }
 
 	/// <summary>
-	/// This reads the built-in renderer component, which may not be the same object as ren, which
-	/// Show and Hide toggle.
+	/// Reads ren, the renderer that Show and Hide toggle.
 	/// </summary>
-	public bool IsVisible { get { return renderer.enabled; } }
+	public bool IsVisible { get { return ren.enabled; } }
 	private string ident = "0";
 	public string Ident { get { return ident; } }
 

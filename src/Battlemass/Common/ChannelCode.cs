@@ -7,6 +7,7 @@ namespace Battlemass.Common
         /// Shares value 0 with System, so the two cannot be told apart when compared or received.
         /// </summary>
         Game = 0,
-        Chat = 1
+        Chat = 1,
+        Default = System, Server = System, Match = Game, Reliable = Game
     }
 }

@@ -11,6 +11,7 @@ namespace Battlemass.Common
         WinnerPlayer1 = 3,
         WinnerPlayer2 = 4,
         Corrupt = 5,
-        BeingDeleted = 6
+        BeingDeleted = 6,
+        Offered = Challenge
     }
 }

@@ -34,6 +34,9 @@ namespace Battlemass.Common
         GameHarvestCommand = 25,
         GameMoveCommand = 26,
         GameAttackCommand = 27,
-        GameCarrierCommand = 28
+        GameCarrierCommand = 28,
+        // Names the game's callers use for the codes above
+        EndCombatPhase = GameNextPhase, EndHarvestPhase = GameNextPhase, EndTurn = GameEndTurn,
+        EndGameDraw = RequestDraw, EndGameLoss = RemoveMatch
     }
 }

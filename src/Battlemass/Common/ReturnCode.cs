@@ -7,6 +7,7 @@ namespace Battlemass.Common
     {
         OK = 0,
         ERROR = 1,
-        UNKNOWN = 2
+        UNKNOWN = 2,
+        SUCCESS = OK, Ok = OK
     }
 }
