@@ -169,6 +169,7 @@ public static class LobbyScene
 		lobby.edRegEmail = Make<UITextField>("edRegEmail", reg);
 		lobby.edRegPass = Make<UITextField>("edRegPass", reg);
 		lobby.edRegPubName = Make<UITextField>("edRegPubName", reg);
+		lobby.edLoginPass.password = lobby.edRegPass.password = true;
 
 		// end game
 		lobby.endMessage = Make<SpriteText>("endMessage", endgame);

@@ -38,6 +38,9 @@ public static class Program
 		};
 
 		Scenes.Boot();
+		// the lobby and the chat set themselves up in the first two frames, before any input
+		step();
+		step();
 		ConsoleInput input = new ConsoleInput(step);
 		while (!Engine.QuitRequested)
 		{

@@ -283,6 +283,7 @@ public static class Util
         tdesProvider.Key = TDESKey;
         tdesProvider.Mode = CipherMode.CBC;
         tdesProvider.Padding = PaddingMode.PKCS7;
+        byte[] IV = tdesProvider.IV;
 
 
         // Step 4. Convert the input string to a byte[]
@@ -303,8 +304,8 @@ public static class Util
             HashProvider.Clear();
         }
 
-        // Step 6. Return the encrypted string as a base64 encoded string
-        return Convert.ToBase64String(Results);
+        // Step 6. Return the random IV and the encrypted string as a base64 encoded string
+        return Convert.ToBase64String(IV) + Convert.ToBase64String(Results);
     }
 
     // Decrypt a string using TripleDES, and PKCS#7 padding 
@@ -328,7 +329,9 @@ public static class Util
 
 
         // Step 4. Convert the input string to a byte[]
-        byte[] DataToDecrypt = Convert.FromBase64String(Message);
+        // The IV the message was encrypted with comes first, 8 bytes as 12 base64 characters
+        tdesProvider.IV = Convert.FromBase64String(Message.Substring(0, 12));
+        byte[] DataToDecrypt = Convert.FromBase64String(Message.Substring(12));
 
         // Step 5. Attempt to decrypt the string
         byte[] Results = null;

@@ -48,7 +48,7 @@ namespace UnityEngine
 		/// <summary>Clears the world, the scenes and the per-run state, for a fresh start.</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in objects) go.destroyed = true;
+			foreach (GameObject go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
 			objects.Clear();
 			sceneNames.Clear();
 			builders.Clear();
