@@ -1,4 +1,5 @@
-// The player's input, one console line at a time (see README): send, set, click, key, wait.
+// The player's input, one console line at a time (see README): send, set, click, key, wait,
+// and the camera's drag and wheel.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -25,7 +26,9 @@ public class ConsoleInput
 				case "set": Set(Find(w[1]), w.Length > 2 ? w[2] : string.Empty); break;
 				case "click": Click(Find(w[1])); break;
 				case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); break;
-				case "wait": Wait(float.Parse(w[1], CultureInfo.InvariantCulture)); break;
+				case "wait": Wait(Number(w[1])); break;
+				case "drag": Drag(Number(w[1]), Number(w[2].Split(' ')[0])); break;
+				case "wheel": Input.SetAxis("Mouse ScrollWheel", Number(w[1])); step(); break;
 				default: Engine.Print("[input] unknown command: " + w[0]); return;
 			}
 		}
@@ -69,10 +72,13 @@ public class ConsoleInput
 		step();
 	}
 
+	/// <summary>The pointer moves onto the control, then taps it.</summary>
 	static void Tap(IUIObject control)
 	{
 		if (control == null) throw new ArgumentException("nothing to set there");
-		POINTER_INFO p = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP };
+		POINTER_INFO p = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.MOVE };
+		control.OnInput(ref p);
+		p = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP };
 		control.OnInput(ref p);
 	}
 
@@ -93,6 +99,24 @@ public class ConsoleInput
 		Input.SetKey(key, true);
 		step();
 		Input.SetKey(key, false);
+		step();
+	}
+
+	static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+	/// <summary>A right-button drag by dx, dy pixels over ten frames.</summary>
+	void Drag(float dx, float dy)
+	{
+		Input.SetKey(KeyCode.Mouse1, true);
+		step();
+		for (int i = 0; i < 10; i++)
+		{
+			Input.mousePosition += new Vector3(dx / 10f, dy / 10f, 0f);
+			Input.SetAxis("Mouse X", dx / 100f);
+			Input.SetAxis("Mouse Y", dy / 100f);
+			step();
+		}
+		Input.SetKey(KeyCode.Mouse1, false);
 		step();
 	}
 

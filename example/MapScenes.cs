@@ -163,14 +163,14 @@ public static class MapScenes
 			u.range = ranges[id];
 			u.damage = damages[id];
 			u.capacity = id == 9 ? 1 : 0;
-			u.loadOffset = new Vector3(0f, 0.7f, 0f);
+			u.loadOffset = new Vector3(0f, 1.2f, 0f);
 			u.layerWalls = 1 << LayerWalls;
 
-			// Flyers hover: their collider sits above a land unit's on the same tile.
+			// Flyers hover high, so that a ray to a tile or land unit under one passes below it.
 			bool flyer = !Data.LandUnit[id];
-			Box(Make("collider", t), LayerUnits, Vector3.zero, flyer ? new Vector3(0.6f, 0.4f, 0.6f) : new Vector3(0.6f, 0.8f, 0.6f));
-			t.Find("collider").localPosition = new Vector3(0f, flyer ? 1.1f : 0.4f, 0f);
-			float y = flyer ? 1.1f : 0.5f;
+			float y = flyer ? 1.7f : 0.3f;
+			At(Make("collider", t), 0f, y, 0f);
+			Box(t.Find("collider").gameObject, LayerUnits, Vector3.zero, new Vector3(0.6f, flyer ? 0.4f : 0.6f, 0.6f));
 			u.mountPoints = new Transform[] { At(Make("mountPoints0", t), -0.2f, y, 0.3f).transform, At(Make("mountPoints1", t), 0.2f, y, 0.3f).transform };
 			u.sndPlace = Make<AudioSource>("sndPlace", t);
 
@@ -235,6 +235,7 @@ public static class MapScenes
 		{
 			WFX_TwinMultiCrazyMissiles m = (WFX_TwinMultiCrazyMissiles)w;
 			m.missileFab = fx.missile;
+			m.missileSpeed = 4f;
 			m.hitFxFab = new GameObject[] { fx.hit, fx.hit };
 			m.soundFx = Make<AudioSource>("soundFx", t);
 		}
@@ -254,31 +255,31 @@ public static class MapScenes
 	}
 
 	/// <summary>
-	/// The tutorial plays on map 1's grid; its nodes are picked around the blue base (navpoint42).
+	/// The tutorial plays on map 1's grid; its nodes are picked around the blue base (navpoint82).
 	/// </summary>
 	public static void BuildTutorial()
 	{
 		NavNode[] n = Grid(Data.MAP_SIZES[1]);
 		Tutorial tut = Make<Tutorial>("Tutorial", null);
 		tut.arrow = Make("arrow", tut.transform).transform;
-		tut.buildNodes = new NavNode[] { n[43], n[62], n[61] };
-		tut.moveNodes = new NavNode[] { n[61], n[45] };
+		tut.buildNodes = new NavNode[] { n[83], n[64], n[63] };
+		tut.moveNodes = new NavNode[] { n[63], n[46] };
 		tut.infoNodes = new NavNode[] { n[25], n[66] };
-		tut.enemyNode = n[46];
-		tut.specialNode = n[24];
+		tut.enemyNode = n[47];
+		tut.specialNode = n[26];
 	}
 
 	/// <summary>
-	/// count nodes in rows of w, every odd row shifted half a tile. The blue spawn lies a quarter
-	/// in, the red one a quarter from the far corner; a short wall runs down the middle column and
-	/// two air holes of two tiles lie at a third and two thirds across.
+	/// count nodes in rows of w, every odd row shifted half a tile. The spawns lie a third in from
+	/// either side about the middle row, with a short wall down the middle column between them;
+	/// two air holes of two tiles lie at a third and two thirds across, at the near and far edge.
 	/// </summary>
 	static NavNode[] Grid(int count)
 	{
 		int w = Mathf.RoundToInt(Mathf.Sqrt(count * 2f));
 		int rows = count / w;
-		int blue = rows / 4 * w + w / 4;
-		int red = (rows - 1 - rows / 4) * w + w - 1 - w / 4;
+		int blue = (rows / 2 - 1) * w + w / 3;
+		int red = rows / 2 * w + w - 1 - w / 3;
 
 		GameObject scene = Make("SCENE", null);
 		scene.AddComponent<MapData>();
@@ -316,7 +317,7 @@ public static class MapScenes
 
 	static NavNode Node(Transform mesh, int i, Vector3 pos, NavNode.TileType type, Material mat)
 	{
-		GameObject go = At(Make("navpoint" + i, mesh), pos.x, pos.y, pos.z);
+		GameObject go = Make("navpoint" + i, mesh);
 		Box(go, LayerTiles, Vector3.zero, new Vector3(1.7f, 0.2f, 1.7f));
 		NavNode n = go.AddComponent<NavNode>();
 		n.tileType = type;
@@ -337,6 +338,7 @@ public static class MapScenes
 			n.tileArt = Make("tileArt", go.transform).transform;
 			foreach (string s in new[] { "hp4", "hp3", "hp2", "hp1", "no_harvest" }) Make(s, n.tileArt).active = s == "hp4";
 		}
+		go.transform.localPosition = pos;
 		return n;
 	}
 

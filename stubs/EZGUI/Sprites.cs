@@ -11,10 +11,13 @@ public class SpriteRoot : MonoBehaviour
 	public bool IsHidden() { return hidden; }
 }
 
-/// <summary>Animations are named in <c>animations</c>; one plays at a time.</summary>
+/// <summary>
+/// The placeholder art is one sheet that every sprite shares, so an animation has the same index on
+/// each; it holds every animation asked for (an unknown name or index is added). One plays at a time.
+/// </summary>
 public class PackedSprite : SpriteRoot
 {
-	public string[] animations = new string[0];
+	static readonly System.Collections.Generic.List<string> animations = new System.Collections.Generic.List<string>();
 	[SerializeField] int curAnim = -1;
 	[SerializeField] bool animating;
 
@@ -23,24 +26,23 @@ public class PackedSprite : SpriteRoot
 
 	public void PlayAnim(int index)
 	{
-		if (animations == null || index < 0 || index >= animations.Length)
+		if (index < 0)
 		{
 			Debug.LogWarning("PackedSprite " + name + " has no animation " + index);
 			return;
 		}
+		while (animations.Count <= index) animations.Add("anim" + animations.Count);
 		curAnim = index;
 		animating = true;
 	}
 
 	public void PlayAnim(string animName)
 	{
-		// The placeholder art holds every animation asked for: an unknown name is added.
-		int index = System.Array.IndexOf(animations, animName);
+		int index = animations.IndexOf(animName);
 		if (index < 0)
 		{
-			index = animations.Length;
-			System.Array.Resize(ref animations, index + 1);
-			animations[index] = animName;
+			index = animations.Count;
+			animations.Add(animName);
 		}
 		PlayAnim(index);
 	}
