@@ -79,7 +79,7 @@ namespace Server
 			}
 			Account a = FindByEmail(r.Get(ParameterCode.Nm, string.Empty).Trim());
 			if (a == null || !a.CheckPassword(r.Get(ParameterCode.Pw, string.Empty))) {
-				r.Refuse("Invalid E-Mail or Password.");
+				r.Refuse("Wrong e-mail address or password.");
 				return;
 			}
 			if (a.Peer != null && a.Peer != r.Peer) {

@@ -82,8 +82,8 @@ namespace Server
 				catch (SocketException) {
 					return; // stopped
 				}
-				catch (ObjectDisposedException) {
-					return;
+				catch (Exception e) when (e is ObjectDisposedException || e is InvalidOperationException) {
+					return; // stopped before or while it was accepting
 				}
 				ClientPeer peer;
 				lock (sync) {

@@ -23,7 +23,8 @@ namespace Server
 		/// <summary>[0] made the challenge, [1] was challenged.</summary>
 		public readonly Account[] Players = new Account[2];
 		public readonly int[] Edon = { 5, 5 };
-		public readonly int[] MainBase = { 1, 2 };
+		/// <summary>Both main bases' HP: LoadMatchData spawns them with it (a main base has no ident: -1 stands for it).</summary>
+		public readonly int[] MainBase = { Data.StartHP[2], Data.StartHP[2] };
 		/// <summary>The ident the next built unit gets.</summary>
 		public int NextUnitIdent = 3;
 
@@ -49,7 +50,7 @@ namespace Server
 
 		/// <summary>
 		/// What GameController.LoadMatchData splits: status, turn, player to move, phase, both ids,
-		/// both names, both edon, both main bases' idents.
+		/// both names, both edon, both main bases' HP.
 		/// </summary>
 		public string BasicData()
 		{
