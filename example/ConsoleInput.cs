@@ -90,6 +90,8 @@ public class ConsoleInput
 		Input.mousePosition = cam.WorldToScreenPoint(target.position);
 		Input.SetKey(KeyCode.Mouse0, true);
 		step();
+		// the pointer stays on the object while the camera moves
+		Input.mousePosition = cam.WorldToScreenPoint(target.position);
 		Input.SetKey(KeyCode.Mouse0, false);
 		step();
 	}

@@ -174,6 +174,7 @@ public static class LobbyScene
 		// end game
 		lobby.endMessage = Make<SpriteText>("endMessage", endgame);
 		lobby.endIcon = Make<PackedSprite>("endIcon", endgame);
+		Wired<UIButton>("endgame_ok", endgame, hud, "GUIEndGameConfirm");
 
 		// profile
 		lobby.profileFields = Many<SpriteText>("profileFields", 7, profile);

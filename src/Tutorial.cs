@@ -248,6 +248,8 @@ public class Tutorial : MonoBehaviour
 		
 		case 40: ShowMessage("waiting ...");
 		game.ClickOnTile(specialNode.gameObject);
+		// Hidden like the other waiting steps, so Next cannot skip the message OnUnitEvent shows.
+		HideButton(true);
 		break;
 		
 		default:
@@ -343,7 +345,9 @@ public class Tutorial : MonoBehaviour
 		lobby.tuturialPanel.Dismiss();
 		
 		//special case, close panel before closing
-		if (step == 10) {
+		// Any step that left a build panel open (10, 13, 15, 17) closes it, or the flag stays set
+		// and blocks the next match's clicks.
+		if (hud.buildPanelOpen) {
 			hud.CloseLastBuildPanel();
 		}
 	}
