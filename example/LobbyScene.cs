@@ -7,14 +7,14 @@ using UnityEngine;
 
 public static class LobbyScene
 {
-	static GameObject Make(string name, Transform parent)
+	internal static GameObject Make(string name, Transform parent)
 	{
 		GameObject go = new GameObject(name);
 		if (parent != null) go.transform.parent = parent;
 		return go;
 	}
 
-	static T Make<T>(string name, Transform parent) where T : Component
+	internal static T Make<T>(string name, Transform parent) where T : Component
 	{
 		return Make(name, parent).AddComponent<T>();
 	}

@@ -5,6 +5,7 @@
 using System;
 using Battlemass.Common;
 using UnityEngine;
+using static LobbyScene;
 
 public static class MapScenes
 {
@@ -31,18 +32,6 @@ public static class MapScenes
 	static readonly int[] damages = { 0, 1, 0, 0, 1, 2, 3, 2, 2, 1 };
 	static readonly Type[] weapons = { null, typeof(WFX_TwinGuns), null, null, typeof(WFX_TwinLasers), typeof(WFX_Cannon),
 		typeof(WFX_PlasmaGun), typeof(WFX_TwinMultiMissiles), typeof(WFX_TwinMultiCrazyMissiles), typeof(WFX_BeamWeapon) };
-
-	static GameObject Make(string name, Transform parent)
-	{
-		GameObject go = new GameObject(name);
-		if (parent != null) go.transform.parent = parent;
-		return go;
-	}
-
-	static T Make<T>(string name, Transform parent) where T : Component
-	{
-		return Make(name, parent).AddComponent<T>();
-	}
 
 	static GameObject At(GameObject go, float x, float y, float z)
 	{
