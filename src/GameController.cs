@@ -1169,8 +1169,9 @@ public class GameController : MonoBehaviour
 			
 						// The match ends as soon as the opponent's main base is gone after the
 						// selected unit acted in combat.
+						// GameOwer takes player one or two; online, isBlue only means this client.
 						if (phase == Battlemass.Common.Phase.Combat && notActivePlayer.mainBase == null) {
-								GameOwer (selectedUnit.owner.isBlue ? 1 : 2);
+								GameOwer (selectedUnit.owner.isPlayerOne ? 1 : 2);
 						}
 				} else if (e == Unit.UnitEvent.loaded) {
 						AllowInput (true);

@@ -147,6 +147,15 @@ namespace Server
 					case OperationCode.LeaveGameRoom: LeaveGameRoom(r); break;
 					case OperationCode.DownloadMatch: DownloadMatch(r); break;
 					case OperationCode.RemoveMatch: RemoveMatch(r); break;
+					case OperationCode.RequestDraw: RequestDraw(r); break;
+					case OperationCode.ConfirmDraw: ConfirmDraw(r); break;
+					case OperationCode.GameEndTurn: GameEndTurn(r); break;
+					case OperationCode.GameNextPhase: GameNextPhase(r); break;
+					case OperationCode.GameBuildCommand: GameBuildCommand(r); break;
+					case OperationCode.GameHarvestCommand: GameHarvestCommand(r); break;
+					case OperationCode.GameMoveCommand: GameMoveCommand(r); break;
+					case OperationCode.GameAttackCommand: GameAttackCommand(r); break;
+					case OperationCode.GameCarrierCommand: GameCarrierCommand(r); break;
 					default:
 						r.Reply(ReturnCode.ERROR, null, "operation " + req.Code + " is not served");
 						break;

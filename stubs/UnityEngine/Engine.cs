@@ -65,6 +65,7 @@ namespace UnityEngine
 			Screen.Reset();
 			QualitySettings.Reset();
 			AudioListener.volume = 1f;
+			Random.seed = 1;
 		}
 
 		public static void AddScene(string name, Action build)
