@@ -166,7 +166,7 @@ public static class MapScenes
 			if (u.kind == Game.UnitKind.Building_Base || u.kind == Game.UnitKind.Building_Harvest)
 			{
 				u.unitGlow = Make<UnitGlow>("unitGlow", t);
-				u.unitGlow.gameObject.AddComponent<MeshRenderer>();
+				u.unitGlow.gameObject.AddComponent<Renderer>();
 				u.unitGlow.blue_mats = fx.blue;
 				u.unitGlow.red_mats = fx.red;
 			}
@@ -310,7 +310,7 @@ public static class MapScenes
 		Box(go, LayerTiles, Vector3.zero, new Vector3(1.7f, 0.2f, 1.7f));
 		NavNode n = go.AddComponent<NavNode>();
 		n.tileType = type;
-		n.ren = go.AddComponent<MeshRenderer>();
+		n.ren = go.AddComponent<Renderer>();
 		n.ren.sharedMaterial = mat;
 		n.ani = go.AddComponent<Animation>();
 
@@ -334,7 +334,7 @@ public static class MapScenes
 	static void Decor(Transform scene, Vector3 at)
 	{
 		At(Make("windmill", scene), at.x, 0f, at.z).AddComponent<RotateThis>();
-		MeshRenderer water = At(Make("water", scene), at.x, -1f, at.z).AddComponent<MeshRenderer>();
+		Renderer water = At(Make("water", scene), at.x, -1f, at.z).AddComponent<Renderer>();
 		water.sharedMaterial = new Material("water");
 		water.gameObject.AddComponent<UVScroller>();
 		PositionRandomizer flies = At(Make("fireflies", scene), at.x, 1f, at.z).AddComponent<PositionRandomizer>();

@@ -219,7 +219,7 @@ public class ChatTests : OnlineWorld
 		Gui("GUIDoDisconnect", "GUIConfirmYes");
 		Wait(() => lobby.chat.channelTabList.Count == 1);
 		Assert.Equal("", Names("Public"));
-		Ask(bob, OperationCode.LeaveChatRoom, P(ParameterCode.RoomName, "Public"));
+		bob.Peer.Disconnect();
 		InPublic("cyd");
 		Gui("GUIDoConnect");
 		LogIn("ann");

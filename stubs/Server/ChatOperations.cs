@@ -112,19 +112,6 @@ namespace Server
 			SendEvent(other, EventCode.ForceJoinPrivateChatRoom, joined);
 		}
 
-		void LeaveChatRoom(Request r)
-		{
-			if (!r.LoggedIn()) return;
-			string name = r.Get(ParameterCode.RoomName, string.Empty);
-			ChatRoom room = r.Peer.ChatRooms.Find(c => c.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
-			if (room == null) {
-				r.Refuse("You are not in channel " + name + ".");
-				return;
-			}
-			LeaveChatRoom(r.Peer, room);
-			r.Reply(new Dictionary<byte, object>() { { ParameterCode.RoomName, room.Name } });
-		}
-
 		/// <summary>
 		/// Relays the text to the others in the room as "name: text".
 		/// </summary>

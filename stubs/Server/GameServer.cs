@@ -139,7 +139,6 @@ namespace Server
 					case OperationCode.RecoverPw: RecoverPw(r); break;
 					case OperationCode.JoinChatRoom: JoinChatRoom(r); break;
 					case OperationCode.JoinPrivateChatRoom: JoinPrivateChatRoom(r); break;
-					case OperationCode.LeaveChatRoom: LeaveChatRoom(r); break;
 					case OperationCode.ChatMessage: ChatMessage(r); break;
 					case OperationCode.GetMatchList: GetMatchList(r); break;
 					case OperationCode.CreateChallenge: CreateChallenge(r); break;

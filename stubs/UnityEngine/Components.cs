@@ -9,8 +9,6 @@ namespace UnityEngine
 {
 	public class Texture : Object
 	{
-		public Texture() { }
-		public Texture(string name) { this.name = name; }
 	}
 
 	public class Material : Object
@@ -29,7 +27,6 @@ namespace UnityEngine
 		}
 
 		public void SetTextureOffset(string propertyName, Vector2 offset) { offsets[propertyName] = offset; }
-		public Vector2 GetTextureOffset(string propertyName) { Vector2 v; return offsets.TryGetValue(propertyName, out v) ? v : Vector2.zero; }
 	}
 
 	public class Renderer : Component
@@ -49,8 +46,6 @@ namespace UnityEngine
 			set { sharedMaterial = value; ownMaterial = false; }
 		}
 	}
-
-	public class MeshRenderer : Renderer { }
 
 	public class Collider : Component
 	{
@@ -154,11 +149,6 @@ namespace UnityEngine
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance) { return Raycast(ray, out hitInfo, distance, DefaultRaycastLayers); }
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance, int layerMask)
-		{
-			return Raycast(new Ray(origin, direction), out hitInfo, distance, layerMask);
-		}
-
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask)
 		{
 			return Raycast(new Ray(start, end - start), out hitInfo, Vector3.Distance(start, end), layerMask);
@@ -173,11 +163,8 @@ namespace UnityEngine
 		public float fieldOfView = 60f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-		public Color backgroundColor = Color.black;
-		public float depth;
 		public int cullingMask = -1;
 
 		public static Camera main
@@ -227,8 +214,6 @@ namespace UnityEngine
 	public class Light : Behaviour
 	{
 		public LightShadows shadows = LightShadows.Soft;
-		public Color color = Color.white;
-		public float intensity = 1f;
 	}
 
 	/// <summary>Keeps which clip plays; clips have no length here, so one plays until stopped.</summary>
@@ -238,26 +223,20 @@ namespace UnityEngine
 		string playing;
 
 		public bool isPlaying { get { return playing != null; } }
-		public bool IsPlaying(string name) { return playing == name; }
 		public bool Play() { playing = clip ?? string.Empty; return true; }
 		public bool Play(string animation) { playing = animation; return true; }
 		public void Stop() { playing = null; }
 	}
 
-	public class AudioClip : Object { }
-
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip;
 		public float volume = 1f;
 		public float pitch = 1f;
-		public bool loop;
 		bool playing;
 
 		public bool isPlaying { get { return playing; } }
 		public void Play() { playing = true; }
 		public void Stop() { playing = false; }
-		public void PlayOneShot(AudioClip c) { }
 	}
 
 	public class AudioListener : Behaviour
@@ -275,6 +254,5 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public bool freezeRotation;
-		public bool isKinematic;
 	}
 }

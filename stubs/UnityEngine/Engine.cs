@@ -21,7 +21,6 @@ namespace UnityEngine
 		internal static bool creatingAssets;
 		internal static int? pendingLoad;
 		static bool pendingAdditive;
-		internal static int loadedLevel;
 		internal static bool quitRequested;
 		internal static readonly List<string> errors = new List<string>();
 
@@ -55,7 +54,6 @@ namespace UnityEngine
 			destroyQueue.Clear();
 			awakeQueue.Clear();
 			pendingLoad = null;
-			loadedLevel = 0;
 			quitRequested = false;
 			errors.Clear();
 			Transcript.Clear();
@@ -80,8 +78,6 @@ namespace UnityEngine
 			if (i < 0) throw new ArgumentException("Level '" + name + "' is not in the build.");
 			return i;
 		}
-
-		internal static string SceneName(int index) { return index >= 0 && index < sceneNames.Count ? sceneNames[index] : null; }
 
 		/// <summary>Objects made inside this call are prefabs: kept apart from the scene, never run.</summary>
 		public static T MakeAssets<T>(Func<T> make)
@@ -145,7 +141,6 @@ namespace UnityEngine
 			try { builders[index](); }
 			finally { building--; }
 			pendingLoad = null;
-			if (!additive) loadedLevel = index;
 			RunAwakes();
 			foreach (GameObject go in SceneObjects())
 				if (go.active)

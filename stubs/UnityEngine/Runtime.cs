@@ -14,13 +14,9 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static bool isWebPlayer { get { return false; } }
 		public static bool isLoadingLevel { get { return Engine.pendingLoad != null; } }
-		public static int loadedLevel { get { return Engine.loadedLevel; } }
-		public static string loadedLevelName { get { return Engine.SceneName(Engine.loadedLevel); } }
 
 		public static void LoadLevel(string name) { Engine.RequestLoad(Engine.SceneIndex(name), false); }
-		public static void LoadLevel(int index) { Engine.RequestLoad(index, false); }
 		public static void LoadLevelAdditive(string name) { Engine.RequestLoad(Engine.SceneIndex(name), true); }
-		public static void LoadLevelAdditive(int index) { Engine.RequestLoad(index, true); }
 
 		public static void Quit()
 		{
@@ -34,7 +30,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return Engine.frameStep; } }
 		public static float time { get; internal set; }
 		public static int frameCount { get; internal set; }
-		public static float realtimeSinceStartup { get { return time; } }
 	}
 
 	public enum KeyCode
@@ -63,7 +58,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
 		public static float GetAxis(string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
 
 		/// <summary>The host presses or releases a key or mouse button (Mouse0..Mouse2).</summary>
 		public static void SetKey(KeyCode key, bool pressed)
@@ -173,17 +167,10 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Set(key, "i:" + value.ToString(CultureInfo.InvariantCulture)); }
-		public static void SetFloat(string key, float value) { Set(key, "f:" + value.ToString("R", CultureInfo.InvariantCulture)); }
 		public static void SetString(string key, string value) { Set(key, "s:" + Uri.EscapeDataString(value ?? string.Empty)); }
 
-		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { string v = Get(key, 'i'); return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture); }
-		public static float GetFloat(string key, float defaultValue) { string v = Get(key, 'f'); return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture); }
-		public static string GetString(string key) { return GetString(key, string.Empty); }
 		public static string GetString(string key, string defaultValue) { string v = Get(key, 's'); return v == null ? defaultValue : Uri.UnescapeDataString(v); }
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 
 		public static void Save()
 		{
