@@ -11,7 +11,7 @@ namespace Server
 	{
 		readonly List<Account> accounts = new List<Account>();
 		/// <summary>The lobby's news topics, newest first.</summary>
-		readonly List<string> newsTopics = new List<string>() { "The game server stand-in is running." };
+		readonly List<string> newsTopics = new List<string>();
 
 		// The same rules the game checks before it registers.
 		static readonly Regex EmailRule = new Regex(@"^.+@[^.].*\.[a-z]{2,10}$", RegexOptions.IgnoreCase);
