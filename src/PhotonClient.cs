@@ -152,28 +152,24 @@ public class PhotonClient : MonoBehaviour, IPhotonPeerListener {
 	/// Each subscriber at the time of the call gets the reply, unless it left meanwhile; one that
 	/// throws is logged and the others still get it.
 	/// </summary>
-	void HandResponse(OperationCode op, ReturnCode code, Dictionary<byte, object> res) {
+	void HandOn(Action<Subscriber> call, string what) {
 		foreach (Subscriber s in subscribers.ToArray()) {
-			if (!subscribers.Contains(s) || s.response == null) continue;
+			if (!subscribers.Contains(s)) continue;
 			try {
-				s.response(op, code, res);
+				call(s);
 			}
 			catch (Exception e) {
-				Debug.LogError("PhotonClient: handler of " + op + " failed: " + e);
+				Debug.LogError("PhotonClient: handler of " + what + " failed: " + e);
 			}
 		}
 	}
 
+	void HandResponse(OperationCode op, ReturnCode code, Dictionary<byte, object> res) {
+		HandOn(s => { if (s.response != null) s.response(op, code, res); }, op.ToString());
+	}
+
 	void HandEvent(EventCode ev, Dictionary<byte, object> res) {
-		foreach (Subscriber s in subscribers.ToArray()) {
-			if (!subscribers.Contains(s) || s.evt == null) continue;
-			try {
-				s.evt(ev, res);
-			}
-			catch (Exception e) {
-				Debug.LogError("PhotonClient: handler of event " + ev + " failed: " + e);
-			}
-		}
+		HandOn(s => { if (s.evt != null) s.evt(ev, res); }, "event " + ev);
 	}
 
 	void IPhotonPeerListener.DebugReturn(string message) {

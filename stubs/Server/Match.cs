@@ -12,7 +12,6 @@ namespace Server
 		public string Id;
 		public string Name;
 		public byte Map;
-		public bool SpecialTilesAllowed;
 		/// <summary>Tile idents with extra edon, comma separated; empty when not allowed.</summary>
 		public string SpecialTiles = string.Empty;
 

@@ -13,18 +13,14 @@ namespace Server
 		readonly Random random = new Random();
 		int matchCount;
 
-		Match FindMatch(string id)
-		{
-			return matches.Find(m => m.Id == id);
-		}
-
 		/// <summary>
 		/// The match of this player that the request names; otherwise refuses the request.
 		/// </summary>
 		Match Named(Request r)
 		{
 			if (!r.LoggedIn()) return null;
-			Match m = FindMatch(r.Get(ParameterCode.MatchId, string.Empty));
+			string id = r.Get(ParameterCode.MatchId, string.Empty);
+			Match m = matches.Find(x => x.Id == id);
 			if (m == null || m.IndexOf(r.Account) < 0) {
 				r.Refuse("The match was not found.");
 				return null;
@@ -71,8 +67,7 @@ namespace Server
 			m.Map = map;
 			m.Players[0] = r.Account;
 			m.Players[1] = other;
-			m.SpecialTilesAllowed = r.Get(ParameterCode.AllowSpecialTiles, false);
-			if (m.SpecialTilesAllowed) m.SpecialTiles = PickSpecialTiles(map);
+			if (r.Get(ParameterCode.AllowSpecialTiles, false)) m.SpecialTiles = PickSpecialTiles(map);
 			matches.Add(m);
 			r.Peer.Room = m;
 
@@ -105,12 +100,8 @@ namespace Server
 		/// </summary>
 		void JoinGameRoom(Request r)
 		{
-			if (!r.LoggedIn()) return;
-			Match m = FindMatch(r.Get(ParameterCode.MatchId, string.Empty));
-			if (m == null || m.IndexOf(r.Account) < 0) {
-				r.Refuse("The match was not found.");
-				return;
-			}
+			Match m = Named(r);
+			if (m == null) return;
 			r.Peer.Room = m;
 			r.Reply(new Dictionary<byte, object>() {
 				{ ParameterCode.MatchId, m.Id },
