@@ -24,7 +24,7 @@ public class ConsoleInput
 			{
 				case "send": Send(Find(w[1]), w.Length > 2 ? w[2] : null); break;
 				case "set": Set(Find(w[1]), w.Length > 2 ? w[2] : string.Empty); break;
-				case "click": Click(Find(w[1])); break;
+				case "click": Click(Find(w[1]), w.Length > 2 && w[2] == "edge"); break;
 				case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); break;
 				case "wait": Wait(Number(w[1])); break;
 				case "drag": Drag(Number(w[1]), Number(w[2].Split(' ')[0])); break;
@@ -82,16 +82,30 @@ public class ConsoleInput
 		control.OnInput(ref p);
 	}
 
-	void Click(GameObject go)
+	/// <summary>With edge, the point is on the tile's edge nearest the camera, inside its collider,
+	/// so the ray meets the tile before a unit standing on it.</summary>
+	void Click(GameObject go, bool edge)
 	{
 		GameController game = (GameController)UnityEngine.Object.FindObjectOfType(typeof(GameController));
 		Camera cam = game != null ? game.mainCamera : Camera.main;
 		Transform target = go.transform.Find("collider") ?? go.transform;
-		Input.mousePosition = cam.WorldToScreenPoint(target.position);
+		Func<Vector3> point = () => target.position;
+		if (edge)
+		{
+			BoxCollider box = go.GetComponent<BoxCollider>();
+			if (box == null) throw new ArgumentException(go.name + " is not a tile");
+			point = () =>
+			{
+				Vector3 toCamera = cam.transform.position - target.position;
+				toCamera.y = 0f;
+				return target.position + toCamera.normalized * Math.Min(box.size.x, box.size.z) * 0.4f;
+			};
+		}
+		Input.mousePosition = cam.WorldToScreenPoint(point());
 		Input.SetKey(KeyCode.Mouse0, true);
 		step();
 		// the pointer stays on the object while the camera moves
-		Input.mousePosition = cam.WorldToScreenPoint(target.position);
+		Input.mousePosition = cam.WorldToScreenPoint(point());
 		Input.SetKey(KeyCode.Mouse0, false);
 		step();
 	}

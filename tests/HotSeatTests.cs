@@ -298,14 +298,18 @@ public class HotSeatTests
 		GameController g;
 		using (World w = Desk(out g))
 		{
-			Unit ant = Put(g, 0, 4, 83), carrier = Put(g, 0, 9, 83);
+			Unit ant = Put(g, 0, 4, 84), carrier = Put(g, 0, 9, 83);
 			Combat(w, g);
+			// the edge of the ant's tile, not the ant, takes the carrier over it
+			w.Do("click unitFabs8(Clone)", "wait 1", "click navpoint84 edge");
+			w.Until(() => g.allowInput);
+			Assert.Same(carrier, N(84).airUnit);
 			w.Do("click unitFabs3(Clone)", "click unitFabs8(Clone)");
 			Assert.True(g.loadArrow.gameObject.active);
 			w.Do("click unitFabs8(Clone)");
 			w.Until(() => g.allowInput);
 			Assert.Same(ant, carrier.carryUnit);
-			Assert.Null(N(83).landUnit);
+			Assert.Null(N(84).landUnit);
 			Assert.Same(carrier, g.selectedUnit);
 			Assert.Equal("1/1", w.Text("unitInfoTxt4"));
 			w.Do("wait 1", "click navpoint46");
