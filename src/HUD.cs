@@ -182,6 +182,7 @@ public class HUD : MonoBehaviour
     {
         unitInfo[0].Dismiss();
         unitInfo[1].Dismiss();
+        unitInfo[2].Dismiss();
     }
 
     public void ShowUnitInfo(Unit unit)
@@ -218,7 +219,7 @@ public class HUD : MonoBehaviour
         ShowHelpMessage(-1, true, unit.descr);
 
         // CARRIED UNITS
-        if (unit.carryUnit != null && (lobby.game.activePlayer.isBlue || Game.Instance.gameType == Game.GameType.HotSeat && unit.owner == lobby.game.activePlayer))
+        if (unit.carryUnit != null && (unit.owner.isBlue || Game.Instance.gameType == Game.GameType.HotSeat && unit.owner == lobby.game.activePlayer))
         {
             icoName = (unit.carryUnit.id < 10 ? "0" : string.Empty) + unit.carryUnit.id.ToString();
             carriedUnits.gameObject.SetActiveRecursively(true);

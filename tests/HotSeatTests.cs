@@ -124,6 +124,11 @@ public class HotSeatTests
 			ant.didAttack = true;
 			w.Do("set nextUnitButtons/next_unit_button/button true", "key Space");
 			Assert.Same(engy, g.selectedUnit);
+			// its spent overlay goes with the info
+			w.Do("click unitFabs3(Clone)");
+			Assert.NotNull(g.hud.unitInfo[2].CurrentPanel);
+			w.Do("key Escape");
+			Assert.Null(g.hud.unitInfo[2].CurrentPanel);
 		}
 	}
 
@@ -354,6 +359,7 @@ public class HotSeatTests
 		using (World w = Desk(out g))
 		{
 			Transform cam = g.gameCam.transform, rig = g.cm.transform;
+			Assert.Equal(new[] { 70f, 0f }, new[] { Mathf.Round(cam.eulerAngles.x), Mathf.Round(cam.eulerAngles.y) }); // as the scene set it
 			float yaw = cam.eulerAngles.y, dist = Vector3.Distance(cam.position, rig.position);
 			w.Do("drag 200 0", "wait 1");
 			Assert.InRange(Mathf.DeltaAngle(yaw, cam.eulerAngles.y), 60f, 140f);
@@ -485,6 +491,14 @@ public class HotSeatTests
 			ant.EnterCarrier(carrier, null);
 			w.Until(() => ant.transform.parent == carrier.transform);
 			Assert.False(carrier.CanCarry(tank));
+			// blue, to move, sees its own load and not red's
+			Unit cargo = Put(g, 1, 4, 47), ship = Put(g, 1, 9, 47);
+			cargo.EnterCarrier(ship, null);
+			w.Until(() => cargo.carrier == ship);
+			g.ClickOnUnit(carrier.gameObject, false);
+			Assert.True(g.hud.carriedUnits.gameObject.active);
+			g.ClickOnUnit(ship.gameObject, false);
+			Assert.False(g.hud.carriedUnits.gameObject.active);
 			// over air (25) the carried-unit button leaves the load aboard
 			Assert.Equal(1, carrier.MoveTo(g.mapData.navMesh, N(25), null));
 			w.Until(() => carrier.transform.position == N(25).transform.position);
