@@ -2,7 +2,7 @@
  * Missile salvo. Play resets the count and starts a 0.1 s timer. Each time the timer expires,
  * Update launches one missile along a five-point iTween path to the target and restarts the timer
  * with fireDelay, until missileSpawnCount missiles are out. Each arrival spawns a hit effect,
- * destroys the missile and counts down, and Done runs when the count reaches zero.
+ * destroys the missile and counts a hit, and Done runs when every missile has hit.
  */
 using UnityEngine;
 
@@ -15,6 +15,7 @@ public class WFX_TwinMultiCrazyMissiles : WeaponFX {
 	public AudioSource soundFx;
 	
 	private int missileCount;
+	private int missileHits;
 	private float timer = 0f;
 	
 	public override void Start () {
@@ -55,8 +56,7 @@ public class WFX_TwinMultiCrazyMissiles : WeaponFX {
 				iTween.MoveTo(missile, iTween.Hash("speed", missileSpeed, "orienttopath", true, "path", array, "easetype", "linear", "oncomplete", "OnFXMissileReachedTarget", "oncompletetarget", gameObject, "oncompleteparams", missile));
 				timer = fireDelay;
 				missileCount++;
-				// After the last launch the timer stops, and missileCount now tracks missiles
-				// still in flight.
+				// After the last launch the timer stops.
 				if(missileCount >= missileSpawnCount) {
 					timer = 0f;
 				}
@@ -67,6 +67,7 @@ public class WFX_TwinMultiCrazyMissiles : WeaponFX {
 	public override void Play(Unit target) {
 		base.Play(target);
 		missileCount = 0;
+		missileHits = 0;
 		timer = 0.1f;
 	}
 	
@@ -80,8 +81,8 @@ public class WFX_TwinMultiCrazyMissiles : WeaponFX {
 				Instantiate(hitFxFab[target.type == Game.UnitType.Flyer ? 1 : 0], target._tr.position, Quaternion.identity);
 		}
 		Destroy(missile, 0.1f);
-		missileCount--;
-		if(missileCount <= 0)
+		missileHits++;
+		if(missileHits >= missileSpawnCount)
 			Done();
 	}
 }

@@ -371,6 +371,23 @@ public class MatchOnlineTests : OnlineWorld
 	}
 
 	[Fact]
+	public void EveryMissileOfASalvoFliesBeforeTheHitLands()
+	{
+		Player("ann", false);
+		bob = Player("bob");
+		LogIn("ann");
+		Gui("GUIShowSettingsPanel", "set fastWeaponsOption 1");
+		Challenge("bob"); // ann is player 1, her base on navpoint82
+		Bob(OperationCode.JoinGameRoom, ParameterCode.MatchId, "1");
+		BobBuilds("83", 8); // bob's game is no demo
+		Wait(() => game.player[1].FindUnit(3) != null);
+		Bob(OperationCode.GameAttackCommand, ParameterCode.UnitIdent, 3, ParameterCode.Unit2Ident, -1, ParameterCode.CommandHelper, (byte)2);
+		HashSet<GameObject> missiles = new HashSet<GameObject>();
+		Wait(() => { missiles.Add(Engine.Find("missileFab(Clone)")); return game.player[0].mainBase.currHp < 10; });
+		Assert.Equal(2, missiles.Count(m => (object)m != null));
+	}
+
+	[Fact]
 	public void TheServerKeepsEdonAndTiles()
 	{
 		bob = Player("bob");
