@@ -527,7 +527,7 @@ public class NavNode : MonoBehaviour
 		{
 			if (node != null && node.tileType == TileType.normal && node.HP == 4 )
 			{
-				if (node.DepthTouched >= depth)
+				if (node.DepthTouched > 0)
 				{
 					continue;
 				}

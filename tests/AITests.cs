@@ -1,4 +1,5 @@
 // Issue 4: the computer plays red against the player, or both sides.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -156,6 +157,20 @@ public class AITests
 			Assert.True(red.units[2].transform.position.x > x);
 			Assert.Equal(0, red.edon);
 			Assert.Contains(red.units, b => b.type == Game.UnitType.Building && b.node.IsNeighbour(red.units[3].node));
+		}
+	}
+
+	[Fact]
+	public void FullTilesInReachCountOnceFromAnyBranch()
+	{
+		using (World w = Start(false))
+		{
+			NavNode from = Node(w, 63);
+			HashSet<NavNode> reach = new HashSet<NavNode> { from };
+			IEnumerable<NavNode> ring = reach.ToList();
+			for (int d = 0; d < 3; d++) ring = ring.SelectMany(n => n.nodeLinks).Where(n => n != null && reach.Add(n)).ToList();
+			from.ResetDepthTouched(3);
+			Assert.Equal(reach.Count(n => n.tileType == NavNode.TileType.normal && n.HP == 4), from.CountHarvestNeighbours(3));
 		}
 	}
 }
