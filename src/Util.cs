@@ -362,7 +362,7 @@ public static class Util
 		int start = input.IndexOf(startFlag, startPos);
 		if (start == -1) return null;
 
-		int end = input.IndexOf(endFlag, startPos);
+		int end = input.IndexOf(endFlag, start + 1);
 		if (end == -1) return null;
 
 		return input.Substring(start + 1, end - start - 1);

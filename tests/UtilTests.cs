@@ -27,6 +27,8 @@ public class UtilTests
 	{
 		Assert.Equal("12", Util.StringFindToken("a[12]b", "[", "]", 0));
 		Assert.Null(Util.StringFindToken("a12]b", "[", "]", 0));
+		// the end is looked for after the start
+		Assert.Equal(new[] { "12", "12" }, new[] { Util.StringFindToken("]a[12]b", "[", "]", 0), Util.StringFindToken("|12|", "|", "|", 0) });
 		Assert.Equal(-1, Util.StringFindTokenInt("a[x]b", "[", "]", 0));
 		Assert.Equal(new[] { 42, 0, 7 }, new[] { Util.ParseInt("42"), Util.ParseInt("4x"), Util.ParseInt(null, 7) });
 		Assert.Equal(new byte[] { 200, 3 }, new[] { Util.ParseByte("200", 3), Util.ParseByte("300", 3) });
