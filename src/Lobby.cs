@@ -522,7 +522,8 @@ public class Lobby : MonoBehaviour {
 	void NetHandle_NewChallenge(EventCode ev, Dictionary<byte, object> res) {
 		string data = (string)res[ParameterCode.GameSessionInfo];
 		// Returns true when the new entry is waiting on this player. The alert plays only if the
-		// match panel (activePanel 2) is not already open.
+		// match panel (activePanel 2) is not already open; an entry that is not keeps the alert
+		// of the others.
 		bool attention = _AddmatchToList(data);
 		if (matchList.Count > 0) {
 			matchesHelpText.Hide(true);
@@ -532,7 +533,7 @@ public class Lobby : MonoBehaviour {
 			matchesIndicator.PlayAnim(0);
 			alertSound.Play();
 		}
-		else {
+		else if (activePanel == 2) {
 			matchesIndicator.StopAnim();
 		}
 	}
@@ -1157,14 +1158,14 @@ public class Lobby : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Trimmed values go to Game.Instance, but the emptiness check reads the untrimmed field text.
+	/// Trimmed values go to Game.Instance, and the emptiness check reads them.
 	/// The stored credentials are what NetHandle_EstablishEncryption sends later.
 	/// </summary>
 	public void GUILogin() {
 		Game.Instance.nm = edLoginName.Text.Trim();
 		Game.Instance.pw = edLoginPass.Text.Trim();
 
-		if (!string.IsNullOrEmpty(edLoginName.Text) && !string.IsNullOrEmpty(edLoginPass.Text)) {
+		if (!string.IsNullOrEmpty(Game.Instance.nm) && !string.IsNullOrEmpty(Game.Instance.pw)) {
 			SavePrefs();
 			state = State.LoginWait;
 			ShowWaitMessage("Connecting ...");
