@@ -109,8 +109,8 @@ public class ChatGui : MonoBehaviour {
 		lobby.ShowWaitMessage("Please wait ...");
 		state = State.JoiningChannel;
 		net.Send(OperationCode.JoinChatRoom, ChannelCode.Server, new Dictionary<byte, object>() {
-			{ (byte)ParameterCode.RoomName, "Public" },
-			{ (byte)ParameterCode.Password, "" }
+			{ ParameterCode.RoomName, "Public" },
+			{ ParameterCode.Password, "" }
 		});
 	}
 
@@ -188,17 +188,17 @@ public class ChatGui : MonoBehaviour {
 			case OperationCode.JoinPrivateChatRoom:
 				// Any join result, success or failure, ends the JoiningChannel state.
 				state = State.Running;
-				if(code == ReturnCode.OK && res.ContainsKey((byte)ParameterCode.RoomName)) {
+				if(code == ReturnCode.OK && res.ContainsKey(ParameterCode.RoomName)) {
 					lobby.HideLastPopup();
 					
 					// The channel is named from the server's room name, not the typed one; a
 					// missing PlayerList leaves plist null.
-					string room_name = (string)res[(byte)ParameterCode.RoomName];
-					string[] plist = res.ContainsKey((byte)ParameterCode.PlayerList) ? (string[])res[(byte)ParameterCode.PlayerList] : null;
+					string room_name = (string)res[ParameterCode.RoomName];
+					string[] plist = res.ContainsKey(ParameterCode.PlayerList) ? (string[])res[ParameterCode.PlayerList] : null;
 					JoinChatChannel(room_name, plist);
                     
-				} else if(res.ContainsKey((byte)ParameterCode.Error)) {	
-					lobby.ShowMessage((string)res[(byte)ParameterCode.Error]);
+				} else if(res.ContainsKey(ParameterCode.Error)) {	
+					lobby.ShowMessage((string)res[ParameterCode.Error]);
 				} else {
 					lobby.ShowMessage("Failed to join/create the chat channel.");
 				}
@@ -250,10 +250,10 @@ public class ChatGui : MonoBehaviour {
 	public void OnNetEvent(EventCode op, Dictionary<byte, object> res) {
 		switch(op) {
 			case EventCode.ChatMessage: {
-					string room_name = (string)res[(byte)ParameterCode.RoomName];
+					string room_name = (string)res[ParameterCode.RoomName];
 					// Lowercased to match the keys; messages for rooms not open here are dropped.
 					room_name = room_name.ToLower();
-					string msg = (string)res[(byte)ParameterCode.Message];
+					string msg = (string)res[ParameterCode.Message];
 					
 					if(channels.ContainsKey(room_name)) {
 						// Colors the sender prefix: "bob: hi" becomes "[#00ff00]bob[#FFFFFF]: hi",
@@ -271,12 +271,12 @@ public class ChatGui : MonoBehaviour {
 			// rebuilt, in playerList's name order, only when this room is new to the player's
 			// record.
 			case EventCode.JoinedChatRoom: { // new player joined channel
-					string room_name = (string)res[(byte)ParameterCode.RoomName];
+					string room_name = (string)res[ParameterCode.RoomName];
 					
-					int player_nr = (int)res[(byte)ParameterCode.PlayerID];
-					string player_name = (string)res[(byte)ParameterCode.PlayerName];
+					int player_nr = (int)res[ParameterCode.PlayerID];
+					string player_name = (string)res[ParameterCode.PlayerName];
 					// Unboxed as byte, then converted to the enum.
-					PlayerStatusCode player_state = (PlayerStatusCode)(byte)res[(byte)ParameterCode.PlayerStatus];
+					PlayerStatusCode player_state = (PlayerStatusCode)(byte)res[ParameterCode.PlayerStatus];
 				
 					room_name = room_name.ToLower();
 					if(channels.ContainsKey(room_name)) {
@@ -301,8 +301,8 @@ public class ChatGui : MonoBehaviour {
 				break;
 
 			case EventCode.ForceJoinPrivateChatRoom: {
-					string room_name = (string)res[(byte)ParameterCode.RoomName];
-					string[] plist = res.ContainsKey((byte)ParameterCode.PlayerList) ? (string[])res[(byte)ParameterCode.PlayerList] : null;
+					string room_name = (string)res[ParameterCode.RoomName];
+					string[] plist = res.ContainsKey(ParameterCode.PlayerList) ? (string[])res[ParameterCode.PlayerList] : null;
 					// Handled like a successful join response, but state and popups are left
 					// alone.
 					JoinChatChannel(room_name, plist);
@@ -310,10 +310,10 @@ public class ChatGui : MonoBehaviour {
 				break;
 			
 			case EventCode.LeftChatRoom: {
-					string room_name = (string)res[(byte)ParameterCode.RoomName];
+					string room_name = (string)res[ParameterCode.RoomName];
 					room_name = room_name.ToLower();
 		
-					int player_nr = (int)res[(byte)ParameterCode.PlayerID];
+					int player_nr = (int)res[ParameterCode.PlayerID];
 					
 					// Only the first list row whose Data equals the id is removed; the notice and
 					// the inChannels update happen only if such a row exists. The cached
@@ -483,7 +483,7 @@ public class ChatGui : MonoBehaviour {
 				state = State.JoiningChannel;
 				// The JoinPrivateChatRoom response is handled in OnNetResponse like a normal join.
 				net.Send(OperationCode.JoinPrivateChatRoom, ChannelCode.Server, new Dictionary<byte, object>() {
-			        { (byte)ParameterCode.PlayerName, player }
+			        { ParameterCode.PlayerName, player }
 				});
 			}
 		} else {
@@ -561,8 +561,8 @@ public class ChatGui : MonoBehaviour {
 				lobby.ShowWaitMessage("Please wait ...");
 				state = State.JoiningChannel;
 				net.Send(OperationCode.JoinChatRoom, ChannelCode.Server, new Dictionary<byte, object>() {
-			        { (byte)ParameterCode.RoomName, cname },
-			        { (byte)ParameterCode.Password, lobby.inputEdit[1].Text }
+			        { ParameterCode.RoomName, cname },
+			        { ParameterCode.Password, lobby.inputEdit[1].Text }
 				});
 			}
 		} else {

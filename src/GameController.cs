@@ -605,9 +605,9 @@ public class GameController : MonoBehaviour
 		/// </summary>
 		private void NetHandleGameCarrierCommand (EventCode ev, Dictionary<byte, object> res)
 		{
-				int unit_ident = (int)res [(byte)ParameterCode.UnitIdent];
-				int theLoader_Ident = (int)res [(byte)ParameterCode.TheLoaderUnitIdent];
-				bool unloadCommand = res.ContainsKey ((byte)ParameterCode.Normal) ? (bool)res [(byte)ParameterCode.Normal] : false;
+				int unit_ident = (int)res [ParameterCode.UnitIdent];
+				int theLoader_Ident = (int)res [ParameterCode.TheLoaderUnitIdent];
+				bool unloadCommand = res.ContainsKey (ParameterCode.Normal) ? (bool)res [ParameterCode.Normal] : false;
 			
 				if (unloadCommand) {
 						// I want to unload a unit from my selected unit
@@ -638,10 +638,10 @@ public class GameController : MonoBehaviour
 				// Any code other than Ok means the match could not be downloaded. The room is left
 				// with a leave message.
 				if (code == ReturnCode.Ok) {
-						Game.Instance.matchBasicData = (string)res [(byte)ParameterCode.MatchBasicData];
-						Game.Instance.matchTileData = (string)res [(byte)ParameterCode.MatchTileData];
-						Game.Instance.matchUnitData = (string)res [(byte)ParameterCode.MatchPlayerUnitData];
-						Game.Instance.specialTileData = (string)res [(byte)ParameterCode.SpecialTileData];
+						Game.Instance.matchBasicData = (string)res [ParameterCode.MatchBasicData];
+						Game.Instance.matchTileData = (string)res [ParameterCode.MatchTileData];
+						Game.Instance.matchUnitData = (string)res [ParameterCode.MatchPlayerUnitData];
+						Game.Instance.specialTileData = (string)res [ParameterCode.SpecialTileData];
 				
 						LoadMatchData ();
 				} else {
@@ -653,8 +653,8 @@ public class GameController : MonoBehaviour
 		private void NetHandleGameMoveCommand (EventCode ev, Dictionary<byte, object> res)
 		{
 				// Tile id of the move and unit id I want to move in the end there
-				string tileIdent = (string)res [(byte)ParameterCode.TileIdent];
-				int unit_ident = (int)res [(byte)ParameterCode.UnitIdent];
+				string tileIdent = (string)res [ParameterCode.TileIdent];
+				int unit_ident = (int)res [ParameterCode.UnitIdent];
 				
 				NavNode node = mapData.navMesh.FindNode (tileIdent);
 				Unit unit = remotePlayer.FindUnit (unit_ident);
@@ -674,8 +674,8 @@ public class GameController : MonoBehaviour
 		private void NetHandleGameAttackCommand (EventCode ev, Dictionary<byte, object> res)
 		{
 				// Attack with the unit I selected targetting unit over the network
-				int attacking_unit_ident = (int)res [(byte)ParameterCode.UnitIdent];
-				int target_unit_ident = (int)res [(byte)ParameterCode.TargetUnitIdent];   
+				int attacking_unit_ident = (int)res [ParameterCode.UnitIdent];
+				int target_unit_ident = (int)res [ParameterCode.TargetUnitIdent];   
 				
 				Unit source = remotePlayer.FindUnit (attacking_unit_ident);
 				// A target ident of -1 stands for the local main base, matching what ClickOnUnit
@@ -702,18 +702,18 @@ public class GameController : MonoBehaviour
 				
 				// The Normal parameter appears only when this attack ended the match. Its byte is
 				// the winner handed to GameOwer.
-				if (res.ContainsKey ((byte)ParameterCode.Normal)) {
+				if (res.ContainsKey (ParameterCode.Normal)) {
 						lobby.UpdateScoreAndStatus (res);
 
-						byte gameower_winner = (byte)res [(byte)ParameterCode.Normal];						
+						byte gameower_winner = (byte)res [ParameterCode.Normal];						
 						GameOwer (gameower_winner);
 				}
 		}  
 
 		private void NetHandleGameHarvestCommand (EventCode ev, Dictionary<byte, object> res)
 		{
-				string tileIdent = (string)res [(byte)ParameterCode.TileIdent];
-				int unit_ident = (int)res [(byte)ParameterCode.UnitIdent];   
+				string tileIdent = (string)res [ParameterCode.TileIdent];
+				int unit_ident = (int)res [ParameterCode.UnitIdent];   
 				
 				NavNode node = mapData.navMesh.FindNode (tileIdent);
 				Unit attacker = remotePlayer.FindUnit (unit_ident);
@@ -747,11 +747,11 @@ public class GameController : MonoBehaviour
 						}           
 				}
     
-				string ident = (string)res [(byte)ParameterCode.TileIdent];
-				byte unit_id = (byte)res [(byte)ParameterCode.UnitId];
-				int unit_ident = (int)res [(byte)ParameterCode.UnitIdent];
-				int unit_using_ident = (int)res [(byte)ParameterCode.UnitUsingIdent]; 
-				byte unit_owner_id = (byte)res [(byte)ParameterCode.UnitOwnerId]; 
+				string ident = (string)res [ParameterCode.TileIdent];
+				byte unit_id = (byte)res [ParameterCode.UnitId];
+				int unit_ident = (int)res [ParameterCode.UnitIdent];
+				int unit_using_ident = (int)res [ParameterCode.UnitUsingIdent]; 
+				byte unit_owner_id = (byte)res [ParameterCode.UnitOwnerId]; 
 				
 				Player player_owner = player [unit_owner_id];
 				if (player_owner == null) {
@@ -802,13 +802,13 @@ public class GameController : MonoBehaviour
 						state = State.running;
 				}
 				
-				phase = (Battlemass.Common.Phase)res [(byte)ParameterCode.Phase];
+				phase = (Battlemass.Common.Phase)res [ParameterCode.Phase];
 				SetPhase (phase);
 		}
 
 		private void NetHandleChallengeAccepted (EventCode ev, Dictionary<byte, object> res)
 		{
-				string matchId = (string)res [(byte)ParameterCode.MatchIdent];
+				string matchId = (string)res [ParameterCode.MatchIdent];
 		
 				// The event is ignored unless it is for this match and the match is still in the
 				// Offered state, so it is acted on once.
@@ -830,15 +830,15 @@ public class GameController : MonoBehaviour
 				
 				// Turn, active player and edon are taken from the server rather than computed
 				// locally. EndTurn skips these updates in multiplayer.
-				turnNumber = (int)res [(byte)ParameterCode.MatchCurrentRound];  
-				playerTurn = (byte)res [(byte)ParameterCode.MatchCurrentPlayer]; 
+				turnNumber = (int)res [ParameterCode.MatchCurrentRound];  
+				playerTurn = (byte)res [ParameterCode.MatchCurrentPlayer]; 
 		
 				activePlayer.ResetUnits ();   
 		
 				mapData.UpdateTilesDecay (decayFxFab);    
 		
-				player [0].edon = (byte)res [(byte)ParameterCode.MatchPlayer1Edon];
-				player [1].edon = (byte)res [(byte)ParameterCode.MatchPlayer2Edon];
+				player [0].edon = (byte)res [ParameterCode.MatchPlayer1Edon];
+				player [1].edon = (byte)res [ParameterCode.MatchPlayer2Edon];
 				hud.UpdateEdonText ();
 		
 				SetPhase (Battlemass.Common.Phase.Combat);
@@ -846,9 +846,9 @@ public class GameController : MonoBehaviour
 				// Sync data is "blue;red", where each side is a ',' list of "ident:tile" entries.
 				// A missing ';' makes splitted[1] throw. An empty side (a player with only a main
 				// base, which the list leaves out) is an empty list.
-				if (res.ContainsKey ((byte)ParameterCode.MatchSyncData)) {
+				if (res.ContainsKey (ParameterCode.MatchSyncData)) {
 						char[] delim = new char[]{';'}; 
-						string allUnits = (string)res [(byte)ParameterCode.MatchSyncData];
+						string allUnits = (string)res [ParameterCode.MatchSyncData];
 						string[] splitted = allUnits.Split (delim);
 						delim [0] = ',';
 				
@@ -932,11 +932,11 @@ public class GameController : MonoBehaviour
 
 		private void NetHandle_NotifyMatchRemoved (EventCode ev, Dictionary<byte, object> res)
 		{
-				string matchId = (string)res [(byte)ParameterCode.MatchIdent];
+				string matchId = (string)res [ParameterCode.MatchIdent];
 				// When MatchGameOwer is present the removal is a match end. Its first character
 				// '1' gives the win to the local player's side, and anything else gives it to the
 				// opponent's side.
-				string gameOwer = res.ContainsKey ((byte)ParameterCode.MatchGameOwer) ? (string)res [(byte)ParameterCode.MatchGameOwer] : null;
+				string gameOwer = res.ContainsKey (ParameterCode.MatchGameOwer) ? (string)res [ParameterCode.MatchGameOwer] : null;
 			
 				// Only a removal notice for this match flags it as deleted.
 				if (Game.Instance.matchId.Equals (matchId)) {
@@ -960,7 +960,7 @@ public class GameController : MonoBehaviour
 
 		private void NetHandle_RequestDraw (EventCode ev, Dictionary<byte, object> res)
 		{
-				string matchId = (string)res [(byte)ParameterCode.MatchIdent];
+				string matchId = (string)res [ParameterCode.MatchIdent];
 		
 				if (Game.Instance.matchId.Equals (matchId)) {
 						lobby.ShowConfirmWindow (_RequestDraw, "Your opponent requested a draw. Do you accept?", "no", "yes");
@@ -972,7 +972,7 @@ public class GameController : MonoBehaviour
 				// Accepting confirms the draw, drops the match from the list and leaves without a
 				// separate leave-room message.
 				if (yes) {
-						lobby.net.Send (OperationCode.ConfirmDraw, ChannelCode.Match, new Dictionary<byte, object> () {{(byte)ParameterCode.MatchIdent, Game.Instance.matchId}});
+						lobby.net.Send (OperationCode.ConfirmDraw, ChannelCode.Match, new Dictionary<byte, object> () {{ParameterCode.MatchIdent, Game.Instance.matchId}});
 						this.match_was_deleted = true;
 						lobby.RemoveMatchFromList (Game.Instance.matchId);
 						StartExit (false);
@@ -1080,10 +1080,10 @@ public class GameController : MonoBehaviour
 		        Unit spawned_unit = SpawnUnit(activePlayer, 0, build_unit.gameObject, 0, -1, -1, 0, null, selectedNode, true);
 		        if (spawned_unit != null && Game.Instance.gameType == Game.GameType.MultiPlayer) {
 		          net.Send(OperationCode.GameBuildCommand, ChannelCode.Game, new Dictionary<byte, object> () { 
-		           	{ (byte)ParameterCode.TileIdent, spawned_unit.node.Ident },
-		           	{ (byte)ParameterCode.UnitId, (byte)spawned_unit.id },
-		           	{ (byte)ParameterCode.UnitIdent, selectedUnit.ident },
-		          	{ (byte)ParameterCode.Normal, false },
+		           	{ ParameterCode.TileIdent, spawned_unit.node.Ident },
+		           	{ ParameterCode.UnitId, (byte)spawned_unit.id },
+		           	{ ParameterCode.UnitIdent, selectedUnit.ident },
+		          	{ ParameterCode.Normal, false },
 		          });
 		          
 		          // Only Engineer builds lock input until the echo, through specialwaitcase.
@@ -1123,10 +1123,10 @@ public class GameController : MonoBehaviour
 						if (Game.Instance.gameType == Game.GameType.MultiPlayer) {
 				
 								net.Send (OperationCode.GameBuildCommand, ChannelCode.Game, new Dictionary<byte, object> () {    
-						{(byte)ParameterCode.TileIdent, spawned_unit.node.Ident},
-						{(byte)ParameterCode.UnitId, (byte)spawned_unit.id},  
-						{(byte)ParameterCode.UnitIdent, selectedUnit.ident},
-						{ (byte)ParameterCode.Normal, true },
+						{ParameterCode.TileIdent, spawned_unit.node.Ident},
+						{ParameterCode.UnitId, (byte)spawned_unit.id},  
+						{ParameterCode.UnitIdent, selectedUnit.ident},
+						{ ParameterCode.Normal, true },
 								});
 
 								// Harvester builds always wait for the server echo before input
@@ -1216,9 +1216,9 @@ public class GameController : MonoBehaviour
 										// online server
 										if (Game.Instance.gameType == Game.GameType.MultiPlayer) {
 												net.Send (OperationCode.GameCarrierCommand, ChannelCode.Game, new Dictionary<byte, object> () {
-							{ ((byte)ParameterCode.UnitIdent), unloadUnit.ident },
-							{ ((byte)ParameterCode.TheLoaderUnitIdent), selectedUnit.ident },
-							{ ((byte)ParameterCode.TileIdent), selectedUnit.node.Ident },
+							{ ParameterCode.UnitIdent, unloadUnit.ident },
+							{ ParameterCode.TheLoaderUnitIdent, selectedUnit.ident },
+							{ ParameterCode.TileIdent, selectedUnit.node.Ident },
 														});
 										}
 					
@@ -1467,9 +1467,9 @@ public class GameController : MonoBehaviour
 										// online server
 										if (Game.Instance.gameType == Game.GameType.MultiPlayer) {
 												net.Send (OperationCode.GameMoveCommand, ChannelCode.Game, new Dictionary<byte, object> () {
-							{ ((byte)ParameterCode.TileIdent), node.Ident },
-							{ ((byte)ParameterCode.UnitIdent), selectedUnit.ident },
-							{ ((byte)ParameterCode.Normal), success },
+							{ ParameterCode.TileIdent, node.Ident },
+							{ ParameterCode.UnitIdent, selectedUnit.ident },
+							{ ParameterCode.Normal, success },
 														});
 										}
 								}
@@ -1493,8 +1493,8 @@ public class GameController : MonoBehaviour
 
 										if (Game.Instance.gameType == Game.GameType.MultiPlayer) {
 												net.Send (OperationCode.GameHarvestCommand, ChannelCode.Game, new Dictionary<byte, object> () {
-							{ ((byte)ParameterCode.TileIdent), node.Ident },
-							{ ((byte)ParameterCode.UnitIdent), selectedUnit.ident },
+							{ ParameterCode.TileIdent, node.Ident },
+							{ ParameterCode.UnitIdent, selectedUnit.ident },
 														});
 										}
 								}
@@ -1841,8 +1841,8 @@ public class GameController : MonoBehaviour
 																// online server
 																if (Game.Instance.gameType == Game.GameType.MultiPlayer) {
 																		net.Send (OperationCode.GameCarrierCommand, ChannelCode.Game, new Dictionary<byte, object> () {
-										{ ((byte)ParameterCode.UnitIdent), loadUnit.ident },
-										{ ((byte)ParameterCode.TheLoaderUnitIdent), selectedUnit.ident },
+										{ ParameterCode.UnitIdent, loadUnit.ident },
+										{ ParameterCode.TheLoaderUnitIdent, selectedUnit.ident },
 																				});
 																}
 														}
@@ -1890,9 +1890,9 @@ public class GameController : MonoBehaviour
 														}
 									
 														net.Send (OperationCode.GameAttackCommand, ChannelCode.Game, new Dictionary<byte, object> () {
-									{ (byte)ParameterCode.UnitIdent, selectedUnit.ident },
-									{ (byte)ParameterCode.TargetUnitIdent, target_ident },
-									{ (byte)ParameterCode.Normal, (byte)selectedUnit.damage },
+									{ ParameterCode.UnitIdent, selectedUnit.ident },
+									{ ParameterCode.TargetUnitIdent, target_ident },
+									{ ParameterCode.Normal, (byte)selectedUnit.damage },
 															});
 												}
 									

@@ -115,8 +115,8 @@ public class PhotonClient : MonoBehaviour, IPhotonPeerListener {
 
 	public bool SendChat(string room, string text) {
 		return Send(OperationCode.ChatMessage, ChannelCode.Chat, new Dictionary<byte, object>() {
-			{ (byte)ParameterCode.RoomName, room },
-			{ (byte)ParameterCode.Message, text }
+			{ ParameterCode.RoomName, room },
+			{ ParameterCode.Message, text }
 		});
 	}
 
