@@ -1845,14 +1845,14 @@ public class Lobby : MonoBehaviour {
 		// gives 75. The in-game slider below changes only the live volume and does not save it.
 		soundVolumeIG.Value = soundVolume.Value;
 		Game.Instance.opt_vol_sound = (int)(soundVolume.Value * 100f);
-		AudioListener.volume = ((float)Game.Instance.opt_vol_sound) / 100f;
+		AudioListener.volume = Game.Instance.opt_vol_sound / 100f;
 		PlayerPrefs.SetInt("l", Game.Instance.opt_vol_sound);
 	}
 
 	public void GUIOnSoundVolumeIG(IUIObject obj) {
 		if (state == State.Init) return;
 		Game.Instance.opt_vol_sound = (int)(soundVolumeIG.Value * 100f);
-		AudioListener.volume = ((float)Game.Instance.opt_vol_sound) / 100f;
+		AudioListener.volume = Game.Instance.opt_vol_sound / 100f;
 	}
 
 	#endregion
@@ -2318,7 +2318,7 @@ public class Lobby : MonoBehaviour {
 		fastWeaponsOption.SetToggleState(Game.Instance.opt_fast_weaponfx);
 		soundVolume.Value = Game.Instance.opt_vol_sound / 100f;
 		soundVolumeIG.Value = soundVolume.Value;
-		AudioListener.volume = (float)Game.Instance.opt_vol_sound / 100f;
+		AudioListener.volume = Game.Instance.opt_vol_sound / 100f;
 		
 		// The web player always uses 1024x768 windowed, whatever was saved.
 		if (Application.isWebPlayer) {

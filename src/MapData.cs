@@ -82,7 +82,7 @@ public class MapData : MonoBehaviour
 		// About 7% of tiles, rounded up, get a bonus: 50 nodes give ceil(3.5) = 4 bonuses with
 		// space 12, and one random index is picked in each band [0,12), [12,24) and so on.
 		int toGenerate = (int)Mathf.Ceil( navMesh.Nodes.Count * 0.07f );
-		int space = (int)navMesh.Nodes.Count / toGenerate;
+		int space = navMesh.Nodes.Count / toGenerate;
 
 		for ( int i = 0; i < toGenerate; ++i )
 		{

@@ -42,7 +42,7 @@ public class PlayerLocal : Player
 		bool clear = Input.GetMouseButtonUp(0) ? true : false;
 		
 		RaycastHit hit;
-		if (Physics.Raycast(ray, out hit, 500f, (int)game.rayMask)) {
+		if (Physics.Raycast(ray, out hit, 500f, game.rayMask)) {
 			int targetLayer = 1 << hit.collider.gameObject.layer;
 			
 			// Compare as a bit mask: 1 << layer equals the mask value only when the mask holds

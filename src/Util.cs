@@ -421,7 +421,7 @@ public static class Util
 
     public static bool LayerInMask(LayerMask layerMask, int layer)
     {
-        return ((int)layerMask & (1 << layer) ) != 0;
+        return (layerMask & (1 << layer) ) != 0;
     }
 
 	public static string FormatedTime(int t)
