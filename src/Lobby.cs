@@ -1015,7 +1015,7 @@ public class Lobby : MonoBehaviour {
 		ShowInput(_GUIEnterKey, new string[] { string.Empty, null }, new string[] { "Enter unlock key", null }, 0);
 	}
 
-	public void GUIEnterKey(bool meh) {
+	public void GUIEnterKey(bool rightButton) {
 		GUIEnterKey();
 	}
 
@@ -1897,12 +1897,12 @@ public class Lobby : MonoBehaviour {
 		char color = msg[0];
 		msg = msg.Substring(1);
 
-		string ano = "grey";
-		if (color == '0') ano = "red";
-		else if (color == '1') ano = "green";
-		else if (color == '2') ano = "yellow";
+		string anim = "grey";
+		if (color == '0') anim = "red";
+		else if (color == '1') anim = "green";
+		else if (color == '2') anim = "yellow";
 
-		newsStatusIco[pos].PlayAnim(ano);
+		newsStatusIco[pos].PlayAnim(anim);
 		newsStatusMsg[pos].Text = msg;
 
 		newsStatusIco[pos].Hide(false);
@@ -1928,12 +1928,12 @@ public class Lobby : MonoBehaviour {
 		char color = msg[0];
 		msg = msg.Substring(1);
 
-		string ano = "grey";
-		if (color == '0') ano = "red";
-		else if (color == '1') ano = "green";
-		else if (color == '2') ano = "yellow";
+		string anim = "grey";
+		if (color == '0') anim = "red";
+		else if (color == '1') anim = "green";
+		else if (color == '2') anim = "yellow";
 
-		newsStatusIco[pos].PlayAnim(ano);
+		newsStatusIco[pos].PlayAnim(anim);
 		newsStatusMsg[pos].Text = msg;
 
 		newsStatusIco[pos].Hide(false);

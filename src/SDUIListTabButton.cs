@@ -25,11 +25,11 @@ public class SDUIListTabButton : UIPanelTab, IUIObject, IUIListObject, IEZDragDr
         this.OnTabClickCall = callback;
     }
 
-    public void Flicker(bool doso, bool forced)
+    public void Flicker(bool flicker, bool forced)
     {
         if (status_icon)
         {
-            if ((doso && !Value) || forced)
+            if ((flicker && !Value) || forced)
                 status_icon.PlayAnim(0);
             else
                 status_icon.StopAnim();

@@ -216,9 +216,9 @@ public class Tutorial : MonoBehaviour
 		
 		case 34: ShowMessage("Oh, look! There's an enemy unit and it only has 1 health left. Let's shoot at it. While your unit is selected, select an enemy unit.");
 		// Spawns the 1-health target on enemyNode for the opponent so it can be shot.
-		Unit ot = game.SpawnUnit(game.notActivePlayer, 4, null, 0, 1, -1, 0, null, enemyNode, true);
-		ShowArrow(ot.transform.position + posHigh);
-		cm.Follow(ot.transform);
+		Unit enemyUnit = game.SpawnUnit(game.notActivePlayer, 4, null, 0, 1, -1, 0, null, enemyNode, true);
+		ShowArrow(enemyUnit.transform.position + posHigh);
+		cm.Follow(enemyUnit.transform);
 		break;
 		
 		case 35: ShowMessage("See the targeting cursor came up. That means your unit can attack that one. Now touch it a second time.");
