@@ -417,7 +417,7 @@ public class HUD : MonoBehaviour
         try
         {
             for (int i = 0; i < helpEnabled.Length; ++i)
-                helpEnabled[i] = PlayerPrefs.GetInt("hlp" + i, 1) == 1 ? true : false;
+                helpEnabled[i] = PlayerPrefs.GetInt("hlp" + i, 1) == 1;
         }
         catch
         {

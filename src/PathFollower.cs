@@ -17,7 +17,7 @@ public class PathFollower : MonoBehaviour {
 		var points = new Vector3[path.childCount + 1];
 		var reversed = true;
 		if(randomised)
-			reversed = Random.Range(0, 100) > 50 ? true : false;
+			reversed = Random.Range(0, 100) > 50;
 		if(reversed) {
 			for(int i = 0; i < path.childCount; i++) {
 				var tran = path.GetChild(i);

@@ -39,7 +39,7 @@ public class PlayerLocal : Player
 		Ray ray = game.mainCamera.ScreenPointToRay(Input.mousePosition);
 		// A left-click release clears the selection by default; only a handled tile or unit hit
 		// keeps it.
-		bool clear = Input.GetMouseButtonUp(0) ? true : false;
+		bool clear = Input.GetMouseButtonUp(0);
 		
 		RaycastHit hit;
 		if (Physics.Raycast(ray, out hit, 500f, game.rayMask)) {
